@@ -4,6 +4,7 @@ using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Microsoft.VisualBasic;
 using Microsoft.Office.Interop.Excel;
+using CORE.Operations;
 using Rhino;
 using Rhino.Geometry;
 
@@ -13,6 +14,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Linq;
+using Range = Microsoft.Office.Interop.Excel.Range;
 
 namespace CORE.Grasshopper.ToolboxV2
 {
@@ -103,13 +105,14 @@ namespace CORE.Grasshopper.ToolboxV2
                     if (int.TryParse(sheetName, out int index))
                     {
                         int temp = workbook.Worksheets.Count;
-                        if (temp > index)
+                        if (temp < index)
                         {
-                            for (int i = temp; i < (index + 1); i++)
+                            for (int i = temp; i < index; i++)
                             {
                                 worksheet = workbook.Worksheets.Add();
                             }
                         }
+                        worksheet = workbook.Worksheets[index];
                     }
                     else
                     {
@@ -524,6 +527,11 @@ namespace CORE.Grasshopper.ToolboxV2
                     _persistentApp = null;
                 }
             }
+        }
+        // Re-solves the component whenever the contents of the worksheet change.
+        public void GoLive(GH_Component component)
+        {
+            worksheet.Change += target => component.ExpireSolution(true);
         }
         public void SaveAndClose()
         {

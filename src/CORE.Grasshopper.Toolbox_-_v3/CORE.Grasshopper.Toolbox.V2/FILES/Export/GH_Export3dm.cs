@@ -76,7 +76,7 @@ namespace CORE.Grasshopper.ToolboxV2
 
       GhExtensions.VerifyPath(this, dir);
 
-      var path = $"{dir}\\{name}.3dm";
+      var path = System.IO.Path.Combine(dir, $"{name}.3dm");
 
       if (write) {
         RhinoDoc doc = GhExtensions.CompileRhDoc(geometries, attributes);

@@ -73,7 +73,7 @@ namespace CORE.Grasshopper.ToolboxV2
 
       GhExtensions.VerifyPath(this, dir);
 
-      var path = $"{dir}\\{name}{extension}";
+      var path = System.IO.Path.Combine(dir, $"{name}{extension}");
 
       if (write) {
         RhinoDoc doc = GhExtensions.CompileRhDoc(geometries, attributes);
