@@ -111,10 +111,12 @@ namespace CORE.Toolbox.Tests
         {
             string book = NewBook();
             WriteTable(book, new[] { new[] { "third" } }, sheet: "3");
+            WriteTable(book, new[] { new[] { "second" } }, sheet: "2");
             WriteTable(book, new[] { new[] { "named" } }, sheet: "Data");
 
             using var workbook = new XLWorkbook(book);
             Assert.Equal(4, workbook.Worksheets.Count);
+            Assert.Equal("second", workbook.Worksheet(2).Cell("A1").GetText());
             Assert.Equal("third", workbook.Worksheet(3).Cell("A1").GetText());
             Assert.Equal("named", workbook.Worksheet("Data").Cell("A1").GetText());
         }
@@ -170,8 +172,11 @@ namespace CORE.Toolbox.Tests
         public void ClearFormattingReplacesTheRangesConditionsInsteadOfAddingOne()
         {
             string book = NewBook(new object[] { 1, 2 });
-            foreach (var settings in new[] { null, null, "clearFormatting:true" })
-                Run(new GH_ExcelConScale(), (0, book), (2, "A1:B1"), (4, settings), (5, true));
+            void Scale(string settings) => Run(new GH_ExcelConScale(), (0, book), (2, "A1:B1"), (4, settings), (5, true));
+            Scale(null);
+            Scale(null);
+            Assert.Equal(2, Formats(book).Length);
+            Scale("clearFormatting:true");
             Assert.Single(Formats(book));
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using CORE.Grasshopper.ToolboxV2;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
@@ -14,14 +15,16 @@ namespace CORE.Toolbox.Tests
         {
             new GH_Line(new Line(new Point3d(0, 0, 0), new Point3d(1, 0, 0))),
             new GH_Circle(new Circle(Plane.WorldXY, 1)),
+            new GH_Arc(new Arc(new Circle(Plane.WorldXY, 1), 1)),
         };
 
-        static object[] Attributes()
+        // Fewer attributes than geometries: the last one repeats.
+        static object[] Attributes() => new[] { "Wall", "Slab" }.Select(name =>
         {
-            var wall = new Attribute();
-            wall.SetUserString("Name", "Wall");
-            return new object[] { wall };
-        }
+            var attribute = new Attribute();
+            attribute.SetUserString("Name", name);
+            return (object)attribute;
+        }).ToArray();
 
         static string[] Listing(GH_Component export) => File.ReadAllLines(export.Out());
 
@@ -34,7 +37,7 @@ namespace CORE.Toolbox.Tests
             var export = Run(new GH_Export3dm(), (0, Geometry), (1, Attributes()), (2, Folder), (3, "model" + version), (4, 2), (5, version), (6, true));
 
             Assert.Equal(Path.Combine(Folder, $"model{version}.3dm"), export.Out());
-            Assert.Equal(new[] { "units: Millimeters", $"file version: {written}", "Line Name=Wall", "Circle Name=Wall" }, Listing(export)[1..]);
+            Assert.Equal(new[] { "units: Millimeters", $"file version: {written}", "Line Name=Wall", "Circle Name=Slab", "Arc Name=Slab" }, Listing(export)[1..]);
         }
 
         [Theory]
@@ -45,7 +48,7 @@ namespace CORE.Toolbox.Tests
             var export = Run(new GH_ExportCad(), (0, Geometry), (2, Folder), (3, "drawing"), (4, extension), (5, 9), (6, true));
 
             Assert.Equal(Path.Combine(Folder, "drawing" + expected), export.Out());
-            Assert.Equal(new[] { "units: Feet", "file version: 8", "Line", "Circle" }, Listing(export)[1..]);
+            Assert.Equal(new[] { "units: Feet", "file version: 8", "Line", "Circle", "Arc" }, Listing(export)[1..]);
         }
 
         [Fact]
@@ -53,7 +56,7 @@ namespace CORE.Toolbox.Tests
         {
             var export = Run(new GH_ExportFile(), (0, Geometry), (1, Attributes()), (2, Folder), (3, "mesh"), (4, (int)Constants.Extensions.stl), (5, true));
             Assert.Equal(Path.Combine(Folder, "mesh.stl"), export.Out());
-            Assert.Equal(5, Listing(export).Length);
+            Assert.Equal(6, Listing(export).Length);
         }
 
         [Fact]
