@@ -226,8 +226,9 @@ namespace Grasshopper.Kernel
         private bool Cast<T>(IGH_Goo goo, out T value)
         {
             value = default;
+            if (goo == null) return false;
             if (goo is T same) { value = same; return true; }
-            object raw = goo?.ScriptVariable();
+            object raw = goo.ScriptVariable();
             if (raw is T inner) { value = inner; return true; }
             try
             {
