@@ -70,7 +70,7 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Workbook
     {
-        private readonly Application _app;
+        internal readonly Application App;
         private readonly string _untitledName;
         internal readonly XLWorkbook X;
         internal readonly List<Worksheet> Sheets;
@@ -78,7 +78,7 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Workbook(Application app, XLWorkbook xl, string fullName)
         {
-            _app = app;
+            App = app;
             X = xl;
             FullName = fullName;
             if (fullName == null) _untitledName = app.NextBookName();
@@ -86,7 +86,6 @@ namespace Microsoft.Office.Interop.Excel
             Active = Sheets.FirstOrDefault();
         }
 
-        internal Application App => _app;
         public string FullName { get; private set; }
         public string Name => FullName == null ? _untitledName : Path.GetFileName(FullName);
         public Sheets Worksheets => new Sheets(this);
@@ -103,8 +102,8 @@ namespace Microsoft.Office.Interop.Excel
         public void Close(object SaveChanges = null)
         {
             if (SaveChanges is true) Save();
-            _app.Open.Remove(this);
-            if (_app.ActiveWorkbook == this) _app.ActiveWorkbook = _app.Open.LastOrDefault();
+            App.Open.Remove(this);
+            if (App.ActiveWorkbook == this) App.ActiveWorkbook = App.Open.LastOrDefault();
         }
     }
 
