@@ -5,6 +5,7 @@ using System.Linq;
 using ClosedXML.Excel;
 using CORE.Grasshopper.ToolboxV2;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
 using Attribute = CORE.Grasshopper.ToolboxV2.Attribute;
 using static CORE.Toolbox.Tests.Host;
 
@@ -37,6 +38,14 @@ namespace CORE.Toolbox.Tests
 
             Assert.Equal("B2:C3", write.Out());
             Assert.Equal(new[] { new[] { "1", "2" }, new[] { "3", "=A1+B1" } }, Cells(book));
+
+            // One run per address; run n writes the n-th first index of the tree, whatever its number.
+            var groups = new GH_ExcelWriteClassic();
+            groups.Params.Input[2].AddVolatileData(new GH_Path(0, 0), 0, "a");
+            groups.Params.Input[2].AddVolatileData(new GH_Path(2, 0), 0, "b");
+            Run(groups, (0, book), (3, new object[] { "D2", "E2" }), (6, true));
+            Assert.Equal("D2:D2|E2:E2", groups.Out());
+            Assert.Equal(new[] { "a", "b" }, Cells(book)[0][2..]);
         }
 
         [Fact]

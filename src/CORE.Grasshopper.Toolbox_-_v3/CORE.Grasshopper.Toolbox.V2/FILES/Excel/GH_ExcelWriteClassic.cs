@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
@@ -80,7 +81,7 @@ namespace CORE.Grasshopper.ToolboxV2
       if (listCounter > dic.Keys.Count - 1) listCounter = dic.Keys.Count - 1;
 
       // Set the structure
-      foreach (List<GH_String> branch in dic[listCounter]) {
+      foreach (List<GH_String> branch in dic.Values.ElementAt(listCounter)) {
         lists.Add(branch);
       }
 
