@@ -104,10 +104,10 @@ namespace CORE.Grasshopper.ToolboxV2
                 {
                     if (int.TryParse(sheetName, out int index))
                     {
-                        int temp = workbook.Worksheets.Count;
-                        if (temp < index)
+                        int sheetCount = workbook.Worksheets.Count;
+                        if (sheetCount < index)
                         {
-                            for (int i = temp; i < index; i++)
+                            for (int i = sheetCount; i < index; i++)
                             {
                                 worksheet = workbook.Worksheets.Add();
                             }
@@ -414,13 +414,13 @@ namespace CORE.Grasshopper.ToolboxV2
             List<Dictionary<string, string>> param = new List<Dictionary<string, string>>(); // the key/value pairs of each item
             foreach (var attr in data)
             {
-                var temp = new Dictionary<string, string>();
+                var userStrings = new Dictionary<string, string>();
                 foreach (string k in attr.GetUserStrings().Keys)
                 {
-                    temp.Add(k, attr.GetUserString(k));
+                    userStrings.Add(k, attr.GetUserString(k));
                     if (!keys.Contains(k)) keys.Add(k);
                 }
-                param.Add(temp);
+                param.Add(userStrings);
             }
             int keysCount = keys.Count; // number of keys
             var vals = new object[dataC + 1, keysCount + 1];
@@ -574,24 +574,24 @@ namespace CORE.Grasshopper.ToolboxV2
                 string[] commands = settings.Split(',');
                 foreach (var com in commands)
                 {
-                    string[] widVal = com.Split(':');
-                    switch (widVal[0].ToLower())
+                    string[] keyValue = com.Split(':');
+                    switch (keyValue[0].ToLower())
                     {
                         case "clear":
-                            canClearValues = Convert.ToBoolean(widVal[1].ToUpper());
-                            canClearFormatting = Convert.ToBoolean(widVal[1].ToUpper());
+                            canClearValues = Convert.ToBoolean(keyValue[1].ToUpper());
+                            canClearFormatting = Convert.ToBoolean(keyValue[1].ToUpper());
                             break;
                         case "clearvalues":
-                            canClearValues = Convert.ToBoolean(widVal[1].ToUpper());
+                            canClearValues = Convert.ToBoolean(keyValue[1].ToUpper());
                             break;
                         case "clearformatting":
-                            canClearFormatting = Convert.ToBoolean(widVal[1].ToUpper());
+                            canClearFormatting = Convert.ToBoolean(keyValue[1].ToUpper());
                             break;
                         case "save":
-                            canSave = Convert.ToBoolean(widVal[1].ToUpper());
+                            canSave = Convert.ToBoolean(keyValue[1].ToUpper());
                             break;
                         case "close":
-                            canClose = Convert.ToBoolean(widVal[1].ToUpper());
+                            canClose = Convert.ToBoolean(keyValue[1].ToUpper());
                             break;
                     }
                 }

@@ -330,14 +330,14 @@ namespace CORE.Grasshopper.ToolboxV2
             if (Locked)
                 return;
 
-            var items_ = _preview3dItems;
-            if (items_ != null)
+            var items = _preview3dItems;
+            if (items != null)
             {
 
-                items_ = new System.Collections.Generic.List<GH_CustomPreviewItem>(items_);
-                if (items_.Count > 0)
+                items = new System.Collections.Generic.List<GH_CustomPreviewItem>(items);
+                if (items.Count > 0)
                 {
-                    foreach (var item in items_)
+                    foreach (var item in items)
                     {
                         item.PushToRenderPipeline(args);
                     }

@@ -36,10 +36,10 @@ namespace CORE.Grasshopper.ToolboxV2
             pManager[7].Optional = true;
 
 
-            Param_Integer TIP = (Param_Integer)pManager[3];
+            Param_Integer parameter = (Param_Integer)pManager[3];
             foreach (Excel.Conditions condition in (Excel.Conditions[])Enum.GetValues(typeof(Excel.Conditions)))
             {
-                TIP.AddNamedValue(condition.ToString(), (int)condition);
+                parameter.AddNamedValue(condition.ToString(), (int)condition);
             }
         }
 

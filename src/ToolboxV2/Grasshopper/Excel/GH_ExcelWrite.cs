@@ -65,13 +65,13 @@ namespace CORE.Grasshopper.ToolboxV2
 
         if (clear == 2) xl.Clear();
 
-        string dataPath = xl.SetData(attributes, address, clear == 1);
+        string endAddress = xl.SetData(attributes, address, clear == 1);
 
         // Save if needed
         xl.SaveAndClose();
 
         // Output
-        DA.SetData(0, address + ":" + dataPath);
+        DA.SetData(0, address + ":" + endAddress);
       }
     }
 
