@@ -168,8 +168,7 @@ namespace CORE.Grasshopper.ToolboxV2
             string rowSymbol = "";
             if (absoluteColumn) colSymbol = "$";
             if (absoluteRow) rowSymbol = "$";
-            string ret = colSymbol + sCharacters + rowSymbol + (row + 1).ToString();
-            return ret; // return result
+            return colSymbol + sCharacters + rowSymbol + (row + 1).ToString();
         }
         protected static int[] GetRangeArrays(string range)
         {
@@ -327,16 +326,15 @@ namespace CORE.Grasshopper.ToolboxV2
             Range rg = GetRange(ref range);
             int[] dim = GetRangeArrays(range);
 
-            Array vs;
+            Array vals;
             if (!formula)
             {
-                vs = (Array)rg.Value2;
+                vals = (Array)rg.Value2;
             }
             else
             {
-                vs = (Array)rg.Formula;
+                vals = (Array)rg.Formula;
             }
-            Array vals = vs;
             if (vals != null)
             {
                 for (int i = 1; i < dim[3] - dim[1] + 2; i++)
@@ -356,16 +354,15 @@ namespace CORE.Grasshopper.ToolboxV2
             Range rg = GetRange(ref range);
             int[] dim = GetRangeArrays(range);
 
-            Array vs;
+            Array vals;
             if (!formula)
             {
-                vs = (Array)rg.Value2;
+                vals = (Array)rg.Value2;
             }
             else
             {
-                vs = (Array)rg.Formula;
+                vals = (Array)rg.Formula;
             }
-            Array vals = vs;
             if (vals != null)
             {
                 for (int i = 1; i < dim[3] - dim[1] + 2; i++)
@@ -424,10 +421,9 @@ namespace CORE.Grasshopper.ToolboxV2
             }
             int keysCount = keys.Count; // number of keys
             var vals = new object[dataC + 1, keysCount + 1];
-            string endAdd = address;
 
             var add = GetCellLocation(address);
-            endAdd = GetCellAddress(add.Item1 + keysCount - 1, add.Item2 + dataC - 1);
+            string endAdd = GetCellAddress(add.Item1 + keysCount - 1, add.Item2 + dataC - 1);
 
             for (int j = 0; j < keys.Count; j++)
             {

@@ -111,7 +111,6 @@ namespace CORE.Grasshopper.ToolboxV2
                 isGeo3D = false;
             }
 
-            var rhinoMat = attribute.ToRhinoMaterial();
             var mat = new GH_Material(attribute.ToRhinoMaterial().RenderMaterial);
 
 
@@ -334,7 +333,7 @@ namespace CORE.Grasshopper.ToolboxV2
             if (items != null)
             {
 
-                items = new System.Collections.Generic.List<GH_CustomPreviewItem>(items);
+                items = new List<GH_CustomPreviewItem>(items);
                 if (items.Count > 0)
                 {
                     foreach (var item in items)

@@ -37,7 +37,7 @@ namespace CORE.Grasshopper.ToolboxV2
 
 
             Param_Integer parameter = (Param_Integer)pManager[3];
-            foreach (Excel.Conditions condition in (Excel.Conditions[])Enum.GetValues(typeof(Excel.Conditions)))
+            foreach (Excel.Conditions condition in Enum.GetValues(typeof(Excel.Conditions)))
             {
                 parameter.AddNamedValue(condition.ToString(), (int)condition);
             }

@@ -44,7 +44,7 @@ namespace CORE.Grasshopper.ToolboxV2
 
       string path = "";
       DA.GetData(0, ref path);
-      path = path.Trim().Trim(Char.Parse("\""));
+      path = path.Trim().Trim('"');
       string address = "A1";
       DA.GetData(3, ref address);
       string sheet = "";

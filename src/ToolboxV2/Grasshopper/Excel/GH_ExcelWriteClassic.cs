@@ -47,14 +47,14 @@ namespace CORE.Grasshopper.ToolboxV2
         return;
       string path = "";
       DA.GetData(0, ref path);
-      path = path.Trim().Trim(Char.Parse("\""));
+      path = path.Trim().Trim('"');
       string address = "A1";
       DA.GetData(3, ref address);
       string sheet = "";
       DA.GetData(1, ref sheet);
       string settings = "";
       bool useSettings = DA.GetData(4, ref settings);
-      GH_Structure<GH_String> data = new GH_Structure<GH_String>();
+      GH_Structure<GH_String> data;
       List<List<GH_String>> lists = new List<List<GH_String>>();
       if (!DA.GetDataTree(2, out data))
         return;

@@ -61,7 +61,7 @@ namespace CORE.Grasshopper.ToolboxV2
       DA.GetDataList(1, attributes);
       string dir = string.Empty;
       bool useDir = DA.GetData(2, ref dir);
-      dir = dir.Trim().Trim(Char.Parse("\""));
+      dir = dir.Trim().Trim('"');
       string name = DateTime.UtcNow.ToString("yyyy-dd-M_HH-mm-ss");
       bool useName = DA.GetData(3, ref name);
       int unit = 4;
@@ -87,7 +87,7 @@ namespace CORE.Grasshopper.ToolboxV2
         opt.WriteUserData = true;
         opt.FileVersion = fileVersion;
 
-        doc.ModelUnitSystem = (UnitSystem)(byte)unit;
+        doc.ModelUnitSystem = (UnitSystem)unit;
         doc.Write3dmFile(path, opt);
 
         doc.Dispose();

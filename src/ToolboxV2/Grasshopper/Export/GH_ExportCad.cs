@@ -58,7 +58,7 @@ namespace CORE.Grasshopper.ToolboxV2
       DA.GetDataList(1, attributes);
       string dir = string.Empty;
       bool useDir = DA.GetData(2, ref dir);
-      dir = dir.Trim().Trim(Char.Parse("\""));
+      dir = dir.Trim().Trim('"');
       string name = DateTime.UtcNow.ToString("yyyy-dd-M_HH-mm-ss");
       bool useName = DA.GetData(3, ref name);
       int ext = 0;
@@ -77,7 +77,7 @@ namespace CORE.Grasshopper.ToolboxV2
 
       if (write) {
         RhinoDoc doc = GhExtensions.CompileRhDoc(geometries, attributes);
-        doc.ModelUnitSystem = (UnitSystem)(byte)unit;
+        doc.ModelUnitSystem = (UnitSystem)unit;
         doc.Export(path);
 
         doc.Dispose();

@@ -57,7 +57,7 @@ namespace CORE.Grasshopper.ToolboxV2
 
       // Create outputpath
       Constants.Extensions extension = (Constants.Extensions)ext;
-      string path = System.IO.Path.Combine(dir, $"{name}.{extension.ToString()}");
+      string path = System.IO.Path.Combine(dir, $"{name}.{extension}");
 
       if (write) {
         RhinoDoc doc = GhExtensions.CompileRhDoc(geometries, attributes);
